@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 namespace ChatTextBlockControl
 {
@@ -72,7 +70,7 @@ namespace ChatTextBlockControl
             "TopLeftArrowVisibility",
             typeof(Visibility),
             typeof(ChatTextBlock),
-            null);
+            new PropertyMetadata(Visibility.Collapsed));
 
         [System.ComponentModel.Description("Visibility of top left arrow. Default collapsed.")]
         public Visibility TopLeftArrowVisibility
@@ -85,7 +83,7 @@ namespace ChatTextBlockControl
             "TopRightArrowVisibility",
             typeof(Visibility),
             typeof(ChatTextBlock),
-            null);
+            new PropertyMetadata(Visibility.Collapsed));
 
         [System.ComponentModel.Description("Visibility of top right arrow. Default collapsed.")]
         public Visibility TopRightArrowVisibility
@@ -98,7 +96,7 @@ namespace ChatTextBlockControl
             "BottomLeftArrowVisibility",
             typeof(Visibility),
             typeof(ChatTextBlock),
-            null);
+            new PropertyMetadata(Visibility.Collapsed));
 
         [System.ComponentModel.Description("Visibility of bottom left arrow. Default collapsed.")]
         public Visibility BottomLeftArrowVisibility
@@ -111,7 +109,7 @@ namespace ChatTextBlockControl
             "BottomRightArrowVisibility",
             typeof(Visibility),
             typeof(ChatTextBlock),
-            null);
+            new PropertyMetadata(Visibility.Collapsed));
 
         [System.ComponentModel.Description("Visibility of bottom right arrow. Default collapsed.")]
         public Visibility BottomRightArrowVisibility

@@ -7,11 +7,9 @@ using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
-using System.Windows.Documents;
 using System.Windows.Input;
 using DALTATO.WebClient.Util;
 using DALTATO.WebClient.Data;
-using System.Windows.Resources;
 using System.Globalization;
 
 namespace DALTATO.WebClient { 

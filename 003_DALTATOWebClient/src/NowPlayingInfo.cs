@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 using System.IO;
 using System.Text.RegularExpressions;
 using DALTATO.WebClient.Util;
@@ -95,7 +93,7 @@ namespace DALTATO.WebClient
                                     track.AlbumArt = match.Groups[1].Value;
                                     if (track.AlbumArt != null && track.AlbumArt.Length > 0)
                                     {
-                                        track.AlbumArt = Common.DALTATO_URL + track.AlbumArt;
+                                        track.AlbumArt = Common.DALTATO_URL + "/" + track.AlbumArt;
                                     }
                                 }
                             }

@@ -61,6 +61,7 @@ namespace DALTATO.WebClient.Util
 
         public static void Debug(string message)
         {
+            System.Diagnostics.Debug.WriteLine(message);
         }
         public static void Debug(Exception ex)
         {

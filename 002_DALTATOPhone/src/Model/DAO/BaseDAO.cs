@@ -18,9 +18,11 @@ namespace DALTATO.Phone.Model.DAO {
         }
 
         protected void Debug(String message) {
+            System.Diagnostics.Debug.WriteLine(message);
         }
 
         protected void Error(Exception ex) {
+            System.Diagnostics.Debug.WriteLine(ex.Message + "\r\n" + ex.StackTrace);
         }
     }
 }

@@ -3,6 +3,7 @@
  * string.
  */
 using System.Data.Linq.Mapping;
+using DALTATO.WebClient.Data;
 
 namespace DALTATO.Phone.Model.VO
 {

@@ -4,7 +4,7 @@
  */
 using System.ComponentModel;
 
-namespace DALTATO.Phone.Model.VO
+namespace DALTATO.WebClient.Data
 {
     public class BaseData : INotifyPropertyChanged, INotifyPropertyChanging
     {
