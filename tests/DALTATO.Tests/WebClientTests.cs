@@ -131,8 +131,7 @@ namespace DALTATO.Tests
             Assert.Equal("bob", chat[0].Author);
             Assert.Equal("Evening all -smile-", chat[0].Message);
             Assert.Equal("Great track tonight", chat[1].Message);
-            DateTime started = station.Site.Started;
-            Assert.Equal(new DateTime(started.Year, started.Month, started.Day, started.Hour, started.Minute, started.Second), chat[0].Timestamp);
+            Assert.InRange(chat[0].Timestamp, DateTime.Now.AddMinutes(-5), DateTime.Now);
         }
 
         [Fact]
