@@ -59,14 +59,6 @@ namespace System.Windows
 
     public struct Size
     {
-        public Size(double width, double height) : this()
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public double Width { get; set; }
-        public double Height { get; set; }
     }
 
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);

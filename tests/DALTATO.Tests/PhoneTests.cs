@@ -186,7 +186,10 @@ namespace DALTATO.Tests
             {
                 using (TcpClient client = blank.AcceptTcpClient())
                 {
-                    client.GetStream().Read(new byte[4096], 0, 4096);
+                    StreamReader request = new StreamReader(client.GetStream());
+                    while (!string.IsNullOrEmpty(request.ReadLine()))
+                    {
+                    }
                     client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
                 }
                 blank.Stop();
