@@ -11,6 +11,7 @@ using System.Windows.Input;
 using DALTATO.WebClient.Util;
 using DALTATO.WebClient.Data;
 using System.Globalization;
+using System.Text;
 
 namespace DALTATO.WebClient { 
 	public class ChatService {
@@ -68,13 +69,13 @@ namespace DALTATO.WebClient {
                 OnGetAsyncCompleted(new ChatServiceGetAsyncEventArgs(messageList));
             };
             var url = "http://www.streamingsoundtracks.com/modules/ClearChat/block-files/view.php?rand=" + DateTime.Now.Ticks;
-            if (LoginAccount != null) url += "&username=" + LoginAccount.Username;
+            if (LoginAccount != null) url += "&username=" + HttpUtility.UrlEncode(LoginAccount.Username);
             helper.DownloadWebpageAsync(url);
         }
 
         public void SendAsync(string message, UserAccount user) {
             var formData = "username=" + HttpUtility.UrlEncode(user.Username) + "&userpw=" + HttpUtility.UrlEncode(user.UserPw) + "&comment=" + HttpUtility.UrlEncode(message) + "&submit=Say";
-            Helper.PostToWeb(new Uri("http://www.streamingsoundtracks.com/modules/ClearChat/undocked-files/input.php?" + formData), null, false, user.SessionCookie, (responseString, cookie) => {
+            Helper.PostToWeb(new Uri("http://www.streamingsoundtracks.com/modules/ClearChat/undocked-files/input.php"), Encoding.GetEncoding("ISO-8859-1").GetBytes(formData), true, user.SessionCookie, (responseString, cookie) => {
                 if (responseString == null) {
                     OnSendAsyncCompleted(new ChatServiceSendAsyncEventArgs(false));
                 } else {

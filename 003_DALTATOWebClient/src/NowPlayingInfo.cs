@@ -225,12 +225,12 @@ namespace DALTATO.WebClient
                             Helper.Debug("request.Comment=" + request.Comment);
                         }
                     }
-                    OnGetAsyncCompleted(new NowPlayingInfoGetAsyncEventArgs (request));
                 }
                 catch (Exception ex)
                 {
                     Helper.Debug(ex);
                 }
+                OnGetAsyncCompleted(new NowPlayingInfoGetAsyncEventArgs (request));
             });
             helper.DownloadWebpageAsync(Common.DALTATO_URL + "/playing.php?rand=" + DateTime.Now.Ticks);
         }

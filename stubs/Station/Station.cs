@@ -187,7 +187,7 @@ namespace Station
                     case "/modules/ClearChat/block-files/view.php":
                         return Chat();
                     case "/modules/ClearChat/undocked-files/input.php":
-                        return Post(query, ref status);
+                        return Post(post, ref status);
                     case "/modules.php":
                         if (name == "Your_Account" && method == "POST")
                             return Login(post, ref setCookie);
@@ -281,12 +281,12 @@ namespace Station
         }
 
         /// <summary>A chat line is kept only from a known user with the right chat password.</summary>
-        private string Post(Dictionary<string, string> query, ref int status)
+        private string Post(Dictionary<string, string> form, ref int status)
         {
             string username, userpw, comment;
-            query.TryGetValue("username", out username);
-            query.TryGetValue("userpw", out userpw);
-            query.TryGetValue("comment", out comment);
+            form.TryGetValue("username", out username);
+            form.TryGetValue("userpw", out userpw);
+            form.TryGetValue("comment", out comment);
             if (!data.Accounts.Any(a => a.Username == username && a.ChatPassword == userpw))
             {
                 status = 403;

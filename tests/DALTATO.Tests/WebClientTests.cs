@@ -166,6 +166,7 @@ namespace DALTATO.Tests
             closed.Stop();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
 
+            Assert.Equal(0, NowPlaying().Track.Duration);
             Assert.Empty(Queue().RequestList);
             Assert.Empty(Chat().ChatList);
             Assert.False(Login(new UserAccount { Username = "alice", Password = "secret" }));

@@ -38,9 +38,15 @@ namespace DALTATO.Phone.Model.DAO
         {
             try
             {
-                // Save deletes and then inserts, each with its own SubmitChanges, so a failed
-                // insert can leave the old row already removed.
-                Delete(vo.Name);
+                // Save changes a stored row's value in place, or else inserts one, in a single
+                // SubmitChanges, so a failed submit can't leave the old row already removed.
+                SettingItem Stored = _db.Settings.SingleOrDefault(s => s.Name == vo.Name);
+                if (Stored != null)
+                {
+                    Stored.Value = vo.Value;
+                    _db.SubmitChanges();
+                    return;
+                }
 
                 var Setting = new SettingItem
                 {
