@@ -81,7 +81,7 @@ namespace DALTATO.Phone
         }
 		#endregion
 
-		#region Contruction & Load Data
+		#region Construction & Load Data
 
 		DispatcherTimer nowPlayingRefreshTimer = new DispatcherTimer();
 		DispatcherTimer chatRefreshTimer = new DispatcherTimer();
