@@ -38,7 +38,7 @@ namespace DALTATO.WebClient
             var encoding = Encoding.GetEncoding("ISO-8859-1");
             String data = "username=" + HttpUtility.UrlEncode(user.Username) + "&user_password=" + HttpUtility.UrlEncode(user.Password) + "&op=login";
             byte[] dataByte = encoding.GetBytes(data);
-            DALTATO.WebClient.Util.Helper.PostToWeb(new Uri(DALTATO.WebClient.Data.Common.DALTATO_URL + "/modules.php?name=Your_Account"), dataByte, true, null, (responseString, cookie) =>
+            Helper.PostToWeb(new Uri(Common.DALTATO_URL + "/modules.php?name=Your_Account"), dataByte, true, null, (responseString, cookie) =>
             {
                 if (responseString == null || responseString.Contains("Login Incorrect"))
                 {
@@ -67,7 +67,7 @@ namespace DALTATO.WebClient
 
         private void GetChatPasswordAsync(UserAccount user, Action callback)
         {
-            DALTATO.WebClient.Util.Helper.PostToWeb(new Uri(DALTATO.WebClient.Data.Common.DALTATO_URL + "/modules.php?name=About_DALTATO"), null, false, user.SessionCookie,
+            Helper.PostToWeb(new Uri(Common.DALTATO_URL + "/modules.php?name=About_DALTATO"), null, false, user.SessionCookie,
                 (responseString, cookie) =>
                 {
                     if (responseString == null)
@@ -79,7 +79,7 @@ namespace DALTATO.WebClient
                     Match match = rgx.Match(responseString);
                     if (!match.Success)
                     {
-                        DALTATO.WebClient.Util.Helper.Debug("get userpw failed");
+                        Helper.Debug("get userpw failed");
                         callback();
                         return;
                     }

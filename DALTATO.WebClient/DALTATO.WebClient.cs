@@ -47,8 +47,7 @@ namespace DALTATO.WebClient {
 
                                     //parse smiley
                                     var smileyMatches = smileyRegex.Matches(message);
-                                    var count = smileyMatches.Count;
-                                    for (var i = count-1; i >= 0; i--) {
+                                    for (var i = smileyMatches.Count - 1; i >= 0; i--) {
                                         var smileyMatch = smileyMatches[i];
                                         var smileySrc = smileyMatch.Groups[1].Value;
                                         var mapped = (from item in ChatMessage.SMILEY_MAPPING where smileySrc.Contains(item.Value) select item.Key).FirstOrDefault();
@@ -160,8 +159,7 @@ namespace DALTATO.WebClient {
 
                                 //duration
                                 {
-                                    Match match2 = null;
-                                    match2 = Helper.ForwardMatch(reader, new Regex("([0-9]+:[0-9]+)", RegexOptions.Singleline));
+                                    var match2 = Helper.ForwardMatch(reader, new Regex("([0-9]+:[0-9]+)", RegexOptions.Singleline));
                                     if (match2 != null && match2.Groups.Count == 2) {
                                         var durationStr = match2.Groups[1].Value.Split(':');
                                         if (durationStr.Length != 2) {

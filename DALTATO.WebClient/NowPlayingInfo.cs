@@ -36,7 +36,7 @@ namespace DALTATO.WebClient
         public event EventHandler<NowPlayingInfoGetAsyncEventArgs> GetAsyncCompleted;
         public void GetAsync()
         {
-            var helper = new DALTATO.WebClient.Util.Helper ();
+            var helper = new Helper();
             helper.DownloadWebpageAsyncCompleted += new EventHandler<HelperDownloadWebpageEventArgs>((s, e) =>
             {
                 Soundtrack track = new Soundtrack(); 
@@ -173,7 +173,7 @@ namespace DALTATO.WebClient
                             {
                                 track.Duration = int.Parse(match.Groups[1].Value);
                             }
-                            Helper.Debug("track.Duration=" + track.Duration.ToString());
+                            Helper.Debug("track.Duration=" + track.Duration);
                         }
 
                         //

@@ -62,7 +62,7 @@ namespace DALTATO.Phone.ViewModels
                 {
                     // For example, "30" becomes 30, while "abc" or an overflowing "99999999999"
                     // throws, and the catch below sets 0.
-                    ChatRefreshSeconds = int.Parse(strChatRefreshSeconds.ToString());
+                    ChatRefreshSeconds = int.Parse(strChatRefreshSeconds);
                 }
                 else
                 {
