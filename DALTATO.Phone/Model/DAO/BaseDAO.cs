@@ -5,6 +5,7 @@
 using System;
 using System.Diagnostics;
 using DALTATO.Phone.Model.VO;
+using DALTATO.Phone.Util;
 
 namespace DALTATO.Phone.Model.DAO {
     public class BaseDAO {
@@ -18,11 +19,11 @@ namespace DALTATO.Phone.Model.DAO {
         }
 
         protected void Debug(String message) {
-            System.Diagnostics.Debug.WriteLine(message);
+            UIHelper.Debug(message);
         }
 
         protected void Error(Exception ex) {
-            System.Diagnostics.Debug.WriteLine(ex.Message + "\r\n" + ex.StackTrace);
+            UIHelper.Debug(ex);
         }
     }
 }
